@@ -1,0 +1,5 @@
+public struct Exchange
+{
+    public WsError Error;
+    public System.Data.DataSet ExcList;
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Satış Raporları
+/// </summary>
+public struct AcentaRiskRaporu
+{
+    public WsError Error;
+    public System.Data.DataSet AcentaRiskList;
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Adisyon
+/// </summary>
+public struct AdisyonDetayListesi
+{
+    public WsError Error;
+    public System.Data.DataSet AdisyonDetayList;
+}

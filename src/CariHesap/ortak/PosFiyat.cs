@@ -1,0 +1,5 @@
+public struct WsError
+{
+    public string ErrCode;
+    public string ErrMessage;
+}

@@ -1,0 +1,6 @@
+public struct WsTarihFormat
+{
+    public int wsD;
+    public int wsM;
+    public int wsY;
+}

@@ -1,0 +1,5 @@
+public struct Departman   
+{     
+	public string DepartKodu;    
+	public string DepartAdi;   
+}

@@ -1,0 +1,6 @@
+public struct GelirGrup   
+{     
+	public string GGKodu;    
+	public string GGAdi;    
+	public string KDVOran;  
+}

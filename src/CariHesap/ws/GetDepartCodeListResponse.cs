@@ -1,0 +1,5 @@
+public struct GetDepartCodeListResponse
+{
+    public WsError Error;
+    public Departman[] Departman;
+}

@@ -1,0 +1,5 @@
+public struct GetPaymentCodeListResponse
+{
+    public WsError Error;
+    public Departman[] Departman;
+}

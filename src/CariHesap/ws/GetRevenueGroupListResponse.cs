@@ -1,0 +1,5 @@
+public struct GetRevenueGroupListResponse
+{
+    public WsError Error;
+    public GelirGrup[] GelirGrup;
+}
