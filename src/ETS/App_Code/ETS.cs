@@ -182,7 +182,7 @@ public class ETSWebService : System.Web.Services.WebService
             return aRes;
         }
 
-        string sqlQuery = "SELECT * FROM (SELECT CARIID,KODU,UNVANI,'CARI' TIP,'' CGRUBU,ISNULL(ADRES1,'')+' '+ISNULL(ADRES2,'')+' '+ISNULL(SEHIR,'') AS ADRES,ISNULL(VD,'')  AS VD,ISNULL(VDNO,'') AS VDNO, ISNULL(TEL1,'') AS TEL1,ISNULL(TEL2,'') AS TEL2,ISNULL(VDNO,'') AS TCKIMLIKNO,CASE WHEN ISNULL(DOVIZ,'')='' THEN 'TL' ELSE DOVIZ END AS DOVIZ , EK2 FROM OTEL_CARI) AS TBL ";
+        string sqlQuery = "SELECT * FROM (SELECT CARIID,KODU,UNVANI,ISNULL(TIP,'CARI') TIP,'' CGRUBU,ISNULL(ADRES1,'')+' '+ISNULL(ADRES2,'')+' '+ISNULL(SEHIR,'') AS ADRES,ISNULL(VD,'')  AS VD,ISNULL(VDNO,'') AS VDNO, ISNULL(TEL1,'') AS TEL1,ISNULL(TEL2,'') AS TEL2,ISNULL(VDNO,'') AS TCKIMLIKNO,CASE WHEN ISNULL(DOVIZ,'')='' THEN 'TL' ELSE DOVIZ END AS DOVIZ , EK2 FROM OTEL_CARI) AS TBL ";
         if (!string.IsNullOrEmpty(WhereParameter))
         {
             sqlQuery = sqlQuery +" WHERE "+ WhereParameter;
@@ -768,15 +768,15 @@ public class ETSWebService : System.Web.Services.WebService
     }
 
     [WebMethod(Description = "Kodu bilinen bir Fatura kalemine ait bilgileri döndürür.")]
-    public ItemListResponse GetItemByCode(string UserName, string UserPass, int Code)
+    public ItemListResponse GetItemByCode(string UserName, string UserPass, string Code)
     {
-        return GetItemsByWhereParameter(UserName, UserPass, "CODE='" + Code + "'");
+        return GetItemsByWhereParameter(UserName, UserPass, "KODU='" + SqlText(Code) + "'");
     }
 
     [WebMethod(Description = "Adının bir kısmı bilinen bir Fatura kalemine ait bilgileri döndürür.")]
-    public ItemListResponse GetItemByNameLike(string UserName, string UserPass, int SrcName)
+    public ItemListResponse GetItemByNameLike(string UserName, string UserPass, string SrcName)
     {
-        return GetItemsByWhereParameter(UserName, UserPass, "ADI LIKE '" + SrcName + "%'");
+        return GetItemsByWhereParameter(UserName, UserPass, "ADI LIKE '" + SqlText(SrcName) + "%'");
     }
 
     [WebMethod(Description = "Stok türündeki Fatura kalemlerine ait bilgileri döndürür.")]
