@@ -324,6 +324,7 @@ class TdsWriter
                 case 'L': B(0x26); B(8); break;
                 case 'F': B(0x6D); B(8); break;
                 case 'D': B(0x6F); B(8); break;
+                case 'b': B(0x68); B(1); break;
                 default: B(0xE7); U16(kinds[c] == 'M' ? 0xFFFF : 8000); Raw(Collation); break;
             }
             BVarChar(r.Names[c]);
@@ -338,7 +339,7 @@ class TdsWriter
     static char Kind(TSql.Result r, int c)
     {
         string decl = (r.Types[c] ?? "").ToUpperInvariant();
-        char k = decl.Contains("INT") || decl == "BIT" ? 'I' : decl.Contains("DATE") ? 'D' : decl == "" ? '?'
+        char k = decl.Contains("INT") ? 'I' : decl == "BIT" ? 'b' : decl.Contains("DATE") ? 'D' : decl == "" ? '?'
                : decl.Contains("FLOAT") || decl.Contains("REAL") || decl.Contains("MONEY") || decl.Contains("DEC") || decl.Contains("NUM") ? 'F' : 'S';
         bool any = false, real = false, big = false;
         foreach (object[] row in r.Rows)
@@ -350,7 +351,7 @@ class TdsWriter
             any = true;
             real |= v is double;
             big |= integer && (Convert.ToInt64(v) < int.MinValue || Convert.ToInt64(v) > int.MaxValue);
-            if (k == 'I' && !integer || (k == 'F' || k == '?') && !integer && !(v is double) || k == 'D' && !(v is DateTime)) k = 'S';
+            if (k == 'I' && !integer || k == 'b' && !integer && !(v is bool) || (k == 'F' || k == '?') && !integer && !(v is double) || k == 'D' && !(v is DateTime)) k = 'S';
         }
         if (k == '?') k = !any ? 'S' : real ? 'F' : 'I';
         return k == 'I' && big ? 'L' : k;
