@@ -9,7 +9,7 @@ build/SqlServer.exe: stubs/SqlServer/*.cs
 	mkdir -p build && mcs -nologo -out:$@ -r:System.Data -r:Mono.Data.Sqlite $^
 
 build/EtsTests.exe: tests/*.cs
-	mkdir -p build && mcs -nologo -out:$@ -r:System.Xml $^
+	mkdir -p build && mcs -nologo -out:$@ -r:System.Xml -r:System.Data $^
 
 start: build/SqlServer.exe stop
 	mkdir -p $(RUN)
