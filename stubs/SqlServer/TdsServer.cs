@@ -94,7 +94,7 @@ class TdsConnection
     }
 
     // Plain packets from a message of several, so a whole request arrives here as one packet.
-    byte[] ReadRest(byte[] first, int sid)
+    byte[] ReadRest(byte[] first)
     {
         MemoryStream m = new MemoryStream();
         m.Write(first, 8, first.Length - 8);
@@ -109,7 +109,7 @@ class TdsConnection
     void Handle(int sid, byte[] packet)
     {
         byte type = packet[0];
-        byte[] body = sid < 0 ? ReadRest(packet, sid) : Sub(packet, 8, packet.Length - 8);
+        byte[] body = sid < 0 ? ReadRest(packet) : Sub(packet, 8, packet.Length - 8);
         TdsWriter w = new TdsWriter();
         if (type == 0x06) { w.Done(0xFD, 0x20, 0, 0); Send(sid, w.ToArray()); return; }
         if (type != 0x01 && type != 0x03) { w.Done(0xFD, 0, 0, 0); Send(sid, w.ToArray()); return; }
