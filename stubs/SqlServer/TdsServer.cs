@@ -36,7 +36,6 @@ class TdsConnection
     Stream s;
     TSql db;
     Dictionary<int, Session> sessions = new Dictionary<int, Session>();
-    static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
     public TdsConnection(Stream stream, TSql database) { s = stream; db = database; }
 
@@ -269,7 +268,7 @@ class TdsConnection
         w.B(0xAD); w.U16(1 + 4 + 1 + prog.Length * 2 + 4); w.B(1); w.Raw(new byte[] { 0x74, 0, 0, 4 });
         w.BVarChar(prog); w.Raw(new byte[] { 15, 0, 7, 208 });
         w.B(0xE3); w.U16(3 + 3 * 2 + 6 * 2); w.B(1); w.BVarChar("EDT"); w.BVarChar("master");
-        w.B(0xE3); w.U16(8); w.B(7); w.B(5); w.Raw(Collation); w.B(0);
+        w.B(0xE3); w.U16(8); w.B(7); w.B(5); w.Raw(TdsWriter.Collation); w.B(0);
         w.Done(0xFD, 0, 0, 0);
         return w.ToArray();
     }
@@ -278,7 +277,7 @@ class TdsConnection
 class TdsWriter
 {
     MemoryStream m = new MemoryStream();
-    static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+    public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
     public byte[] ToArray() { return m.ToArray(); }
     public void B(int v) { m.WriteByte((byte)v); }
