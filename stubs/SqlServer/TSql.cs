@@ -509,13 +509,13 @@ class TSql
             while (!(f[s + 1].K == K.Var && f[s + 2].U == "=")) s = f.FindIndex(s + 1, k => k.U == "SELECT");
             body = Lex("SELECT").Concat(f, s + 3, Extent(f, s));
         }
-        if (!(body[0].U == "(" && Match(body, 0) == body.Count - 1)) body = Lex("(").Concat(body, 0, body.Count).Concat(Lex(")"));
+        if (!(body[0].U == "(" && Match(body, 0) == body.Count - 1)) body = Lex("(").Concat(body).Concat(Lex(")"));
         for (int j = body.Count - 1; j >= 0; j--)
         {
             int a = body[j].K == K.Var ? ps.IndexOf(body[j].S.ToUpperInvariant()) : -1;
             if (a < 0) continue;
             body.RemoveAt(j);
-            body.InsertRange(j, Lex("(").Concat(args[a], 0, args[a].Count).Concat(Lex(")")));
+            body.InsertRange(j, Lex("(").Concat(args[a]).Concat(Lex(")")));
         }
         t.RemoveRange(i, close - i + 1);
         t.InsertRange(i, body);

@@ -43,15 +43,15 @@ class TdsConnection
     {
         try
         {
-            ReadMessage();      // PRELOGIN
+            Message(Packet(Read(1)));      // PRELOGIN
             Send(-1, new byte[] { 0, 0, 26, 0, 6, 1, 0, 32, 0, 1, 2, 0, 33, 0, 1, 3, 0, 34, 0, 0, 4, 0, 34, 0, 1, 0xFF,
                                   15, 0, 7, 208, 0, 0, 2, 0, 1 });
-            ReadMessage();      // LOGIN7
+            Message(Packet(Read(1)));      // LOGIN7
             Send(-1, LoginAck());
             while (true)
             {
                 byte[] head = Read(1);
-                if (head[0] != 0x53) { byte[] p = Read(7); Handle(-1, Concat(head, p, Read(((p[1] << 8) | p[2]) - 8))); continue; }
+                if (head[0] != 0x53) { Handle(-1, head[0], Message(Packet(head))); continue; }
                 byte[] h = Read(15);
                 int sid = BitConverter.ToUInt16(h, 1);
                 byte[] payload = Read((int)BitConverter.ToUInt32(h, 3) - 16);
@@ -64,7 +64,7 @@ class TdsConnection
                 if ((payload[1] & 1) == 0) { Smp(0x02, sid, se, null); continue; }
                 byte[] msg = se.Msg.ToArray();
                 se.Msg = new MemoryStream();
-                Handle(sid, Concat(new byte[] { payload[0] }, new byte[7], msg));
+                Handle(sid, payload[0], msg);
             }
         }
         catch (Exception) { }
@@ -86,29 +86,26 @@ class TdsConnection
         return m.ToArray();
     }
 
-    void ReadMessage()
+    // A plain TDS packet whose first byte has been read.
+    byte[] Packet(byte[] head)
     {
-        byte[] h;
-        do { h = Read(8); Read(((h[2] << 8) | h[3]) - 8); } while ((h[1] & 1) == 0);
+        byte[] h = Read(7);
+        return Concat(head, h, Read(((h[1] << 8) | h[2]) - 8));
     }
 
-    // Plain packets from a message of several, so a whole request arrives here as one packet.
-    byte[] ReadRest(byte[] first)
+    // The payloads of a plain TDS message's packets, up to the one marked end of message.
+    byte[] Message(byte[] first)
     {
         MemoryStream m = new MemoryStream();
-        m.Write(first, 8, first.Length - 8);
-        for (byte[] h = first; (h[1] & 1) == 0; )
+        for (byte[] p = first; ; p = Packet(Read(1)))
         {
-            h = Read(8);
-            m.Write(Read(((h[2] << 8) | h[3]) - 8), 0, ((h[2] << 8) | h[3]) - 8);
+            m.Write(p, 8, p.Length - 8);
+            if ((p[1] & 1) != 0) return m.ToArray();
         }
-        return m.ToArray();
     }
 
-    void Handle(int sid, byte[] packet)
+    void Handle(int sid, byte type, byte[] body)
     {
-        byte type = packet[0];
-        byte[] body = sid < 0 ? ReadRest(packet) : Sub(packet, 8, packet.Length - 8);
         TdsWriter w = new TdsWriter();
         if (type == 0x06) { w.Done(0xFD, 0x20, 0, 0); Send(sid, w.ToArray()); return; }
         if (type != 0x01 && type != 0x03) { w.Done(0xFD, 0, 0, 0); Send(sid, w.ToArray()); return; }
