@@ -213,6 +213,7 @@ class EtsTests
     {
         XmlDocument d = Call("GetListRevenueGroup", Login);
         Eq("YIY Yiyecek 10", Get(d, "GGKodu") + " " + Get(d, "GGAdi") + " " + Get(d, "KDVOran"), "revenue group");
+        Eq("10", string.Join(" ", All(d, "KDVOran")), "a group without KDV has none");
         Eq("BAR", string.Join(",", All(Call("GetListDepartCode", Login), "DepartKodu")), "revenue departments");
         Eq("NKT", string.Join(",", All(Call("GetListPaymentCode", Login), "DepartKodu")), "payment departments");
     }
@@ -267,13 +268,16 @@ class EtsTests
 
     static void HotelInvoices()
     {
-        XmlDocument d = Call("GetListInvoiceWhereParameter", Login + "<WhereParameter>F.FATID=500</WhereParameter>");
+        XmlDocument d = Call("GetListInvoiceWhereParameter", Login + "<WhereParameter>FATID>=500</WhereParameter>");
         Eq("EF500 GEZI 120.01 EURO 35.5 DE true", Get(d, "FatNo") + " " + Get(d, "CariKodu") + " " + Get(d, "MuhKodu") + " " + Get(d, "DovizKodu") + " " +
            Get(d, "DovizKuru") + " " + Get(d, "MarketKodu") + " " + Get(d, "EFaturaDurum"), "header");
         Eq(Convert.ToBase64String(Encoding.Unicode.GetBytes("<Invoice/>")), Get(d, "EFatura_XML_Base64"), "e-invoice XML");
         string line = Get(d, "Aciklama2");
         if (!line.StartsWith("V77/AyseKaya/101/DBL/28.01.26/01.02.26/(HB)*36")) throw new Exception("line description: " + line);
-        Eq("2.8 28", Get(d, "DovizTutar") + " " + All(d, "wsD")[All(d, "wsD").Count - 2], "line amount and arrival");
+        Eq("2.8 28", Get(d, "DovizTutar") + " " + All(d, "wsD")[All(d, "wsD").Count - 5], "line amount and arrival");
+        // The guest invoice 501 has no account, e-invoice log, rounding or KDV, nor has its line: none of 500's shows in it.
+        Eq("1 0|1|0.25 0|0.5 0|18 0 18 0", string.Join(" ", All(d, "CariId")) + "|" + All(d, "EFatura_XML_Base64").Count + "|" +
+           string.Join(" ", All(d, "Yuvarlama")) + "|" + string.Join(" ", All(d, "DYuvarlama")) + "|" + string.Join(" ", All(d, "KDV")), "invoice 501");
         Eq("R900", Get(Call("GetRezListByFatId", Login + "<FatId>500</FatId>"), "REZNO"), "reservations");
         Eq("true", Get(Call("SetInvoice", Login + "<FatId>500</FatId><FieldName>EFATURA_ENTREFNO</FieldName><FieldValue>REF-1</FieldValue>"),
                        "SetInvoiceResult"), "SetInvoice");
@@ -286,9 +290,13 @@ class EtsTests
     {
         XmlDocument d = Call("GetListFolioPayment", Login + "<WhereParameter>KNO=900</WhereParameter>");
         Eq("1 NKT 50 Gezi Turizm", Get(d, "Counter") + " " + Get(d, "Dept") + " " + Get(d, "DovizTutar") + " " + Get(d, "CariUnvani"), "payment");
+        Eq("500 0|1 0", string.Join(" ", All(d, "FatId")) + "|" + string.Join(" ", All(d, "CariId")), "a payment not yet invoiced");
         d = Call("GetListFolio", Login + "<WhereParameter>FOLYONO=900</WhereParameter>");
         Eq("2 BAR Yiyecek 355 35.5", Get(d, "Counter") + " " + Get(d, "Dept") + " " + Get(d, "GelirGrupAdı") + " " + Get(d, "TLTutar") + " " +
            Get(d, "DovizKuru"), "folio line");
+        Eq("YIY|Yiyecek|10 0|35.5 0|500 0", string.Join(" ", All(d, "GelirGrup")) + "|" + string.Join(" ", All(d, "GelirGrupAdı")) + "|" +
+           string.Join(" ", All(d, "DovizTutar")) + "|" + string.Join(" ", All(d, "DovizKuru")) + "|" + string.Join(" ", All(d, "FatId")),
+           "a folio line without revenue group or invoice");
     }
 
     static void ExchangeList()

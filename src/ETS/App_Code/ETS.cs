@@ -1245,6 +1245,7 @@ public class ETSWebService : System.Web.Services.WebService
 
         while (Rd.Read())
         {
+            Grup = new GelirGrup();
             if (iC >= ILst.Length)
                 Array.Resize(ref ILst, ILst.Length + 1);
 
@@ -1365,6 +1366,7 @@ public class ETSWebService : System.Web.Services.WebService
 
         while (Rd.Read())
         {
+            Fol = new HotelFolio();
             if (iC >= ILst.Length)
                 Array.Resize(ref ILst, ILst.Length + 1);
 
@@ -1428,6 +1430,7 @@ public class ETSWebService : System.Web.Services.WebService
                                                                                                              
         while (Rd.Read())                                                                                    
         {                                                                                                    
+            Fol = new HotelFolio();
             if (iC >= ILst.Length)                                                                           
                 Array.Resize(ref ILst, ILst.Length + 1);                                                     
                                                                                                                 
@@ -1539,6 +1542,7 @@ public class ETSWebService : System.Web.Services.WebService
 
         while (RdHdr.Read())
         {
+            BM = new objBillMaster();
             if (iC >= BMst.Length)
                 Array.Resize(ref BMst, BMst.Length + 1);
 
@@ -1673,6 +1677,7 @@ public class ETSWebService : System.Web.Services.WebService
 
         while (RdDtl.Read())
         {
+            BD = new objBillDetail();
             if (iC >= BDtl.Length)
                 Array.Resize(ref BDtl, BDtl.Length + 1);
 
