@@ -272,8 +272,7 @@ class EtsTests
         Eq("EF500 GEZI 120.01 EURO 35.5 DE true", Get(d, "FatNo") + " " + Get(d, "CariKodu") + " " + Get(d, "MuhKodu") + " " + Get(d, "DovizKodu") + " " +
            Get(d, "DovizKuru") + " " + Get(d, "MarketKodu") + " " + Get(d, "EFaturaDurum"), "header");
         Eq(Convert.ToBase64String(Encoding.Unicode.GetBytes("<Invoice/>")), Get(d, "EFatura_XML_Base64"), "e-invoice XML");
-        string line = Get(d, "Aciklama2");
-        if (!line.StartsWith("V77/AyseKaya/101/DBL/28.01.26/01.02.26/(HB)*36")) throw new Exception("line description: " + line);
+        Eq("V77/AyseKaya/101/DBL/28.01.26/01.02.26/(HB)*36", Get(d, "Aciklama2"), "line description");
         Eq("2.8 28", Get(d, "DovizTutar") + " " + All(d, "wsD")[All(d, "wsD").Count - 5], "line amount and arrival");
         // The guest invoice 501 has no account, e-invoice log, rounding or KDV, nor has its line: none of 500's shows in it.
         Eq("1 0|1|0.25 0|0.5 0|18 0 18 0", string.Join(" ", All(d, "CariId")) + "|" + All(d, "EFatura_XML_Base64").Count + "|" +

@@ -459,10 +459,17 @@ class TSql
                     if (depth == 0 && t[j].U == "AS") { a = j; break; }
                 }
                 string ty = t[a + 1].U;
-                ty = ty.Contains("CHAR") || ty.Contains("TEXT") || ty.Contains("DATE") ? "TEXT" : ty.Contains("INT") || ty == "BIT" ? "INTEGER"
+                bool text = ty.Contains("CHAR") || ty.Contains("TEXT");
+                ty = text || ty.Contains("DATE") ? "TEXT" : ty.Contains("INT") || ty == "BIT" ? "INTEGER"
                    : ty.Contains("BINARY") ? "BLOB" : ty == "NUMERIC" ? ty : "REAL";
                 t.RemoveRange(a + 1, close - a - 1);
                 t.Insert(a + 1, new Tok(K.Id, ty));
+                if (text)
+                {
+                    // x + '' writes a float as SQL Server does: 36, not SQLite's 36.0.
+                    t.InsertRange(a, Lex(", '')"));
+                    t.InsertRange(i + 2, Lex("tsql_plus("));
+                }
             }
             else if (call && u == "OBJECT_ID")
             {
