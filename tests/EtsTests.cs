@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Xml;
 
 class EtsTests
@@ -157,6 +158,20 @@ class EtsTests
         Eq("Gezi Turizm", Get(d, "AccName"), "name");
         Eq("EURO", Get(d, "AccCurr"), "EUR is kept as EURO");
         Eq("CARI", Get(d, "AccType"), "type");
+        // Accounts made at the same time each get their own counter number.
+        string[] ids = new string[8];
+        Exception error = null;
+        List<Thread> threads = new List<Thread>();
+        ServicePointManager.FindServicePoint(new Uri(Url)).ConnectionLimit = ids.Length;
+        for (int i = 0; i < ids.Length; i++)
+        {
+            int n = i;
+            threads.Add(new Thread(() => { try { ids[n] = NewAccount("J2P" + n, "Paralel " + n, "CARI", "TL"); } catch (Exception e) { error = e; } }));
+            threads[n].Start();
+        }
+        foreach (Thread th in threads) th.Join();
+        if (error != null) throw error;
+        Eq(ids.Length, new HashSet<string>(ids).Count, "ids of " + string.Join(",", ids));
     }
 
     static void FindItems()

@@ -1,8 +1,8 @@
 // Part of the SQL Server stand-in (see TdsServer.cs): runs the T-SQL that ETS.cs and its scripts
 // send on SQLite. It translates what the project's SQL uses (TOP, ISNULL, '+' on strings, CONVERT,
 // CAST, OBJECT_ID, SYSOBJECTS, DBO., WITH (NOLOCK)) and interprets batches (IF, BEGIN...END, DECLARE,
-// SET, SELECT @v =, EXEC sp_executesql, RETURN). CREATE PROC/FUNCTION are kept in __PROCS; procedures
-// run when called, functions are expanded in place. It is no general T-SQL engine.
+// SET, SELECT @v =, EXEC sp_executesql, RETURN, UPDATE ... OUTPUT DELETED). CREATE PROC/FUNCTION are kept in
+// __PROCS; procedures run when called, functions are expanded in place. It is no general T-SQL engine.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -278,7 +278,11 @@ class TSql
                     break;
                 case "SELECT": Select(t.GetRange(p, e - p), sc, results); break;
                 case "INSERT": case "UPDATE": case "DELETE":
-                    using (SqliteCommand cmd = Command(t.GetRange(p, e - p), sc))
+                    // UPDATE t SET ... OUTPUT DELETED.x WHERE ...: the rows as they were, then the update (one step under the lock).
+                    int o = t.FindIndex(p, e - p, k => k.U == "OUTPUT"), w = o < 0 ? e : t.FindIndex(o, e - o, k => k.U == "WHERE");
+                    if (w < 0) w = e;
+                    if (o >= 0) results.Add(Query(Lex("SELECT").Concat(t, o + 1, w).Concat(Lex("FROM")).Concat(t, p + 1, p + 2).Concat(Lex("AS DELETED")).Concat(t, w, e), sc));
+                    using (SqliteCommand cmd = Command(o < 0 ? t.GetRange(p, e - p) : t.GetRange(p, o - p).Concat(t, w, e), sc))
                         results.Add(new Result { Count = cmd.ExecuteNonQuery() });
                     break;
                 case "EXEC": case "EXECUTE":

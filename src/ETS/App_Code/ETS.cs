@@ -135,15 +135,13 @@ public class ETSWebService : System.Web.Services.WebService
     
     public int SayacOku(string TableName)
     {
-        SqlCommand cmd = new SqlCommand("SELECT SIRANO FROM SAYACLAR WHERE TABLENAME='" + TableName + "'", conn);
+        SqlCommand cmd = new SqlCommand("UPDATE SAYACLAR SET SIRANO=SIRANO+1 OUTPUT DELETED.SIRANO WHERE TABLENAME='" + TableName + "'", conn);
         SqlDataReader Rd = cmd.ExecuteReader();
         int SayacNo = 1;
         if (Rd.Read())
         {
             SayacNo = int.Parse(Rd["SIRANO"].ToString());
             Rd.Close();
-            SqlCommand cmd2 = new SqlCommand("UPDATE SAYACLAR SET SIRANO=SIRANO+1 WHERE TABLENAME='" + TableName + "'", conn);
-            cmd2.ExecuteNonQuery();
         }
         else
         {
