@@ -149,6 +149,15 @@ class EtsTests
         if (!others.Contains("GELIR") || others.Contains("KASA") || others.Contains("CARI")) throw new Exception("other accounts: " + string.Join(",", others));
         if (!All(Call("GetAccountAll", Login), "ID").Contains(cash)) throw new Exception("GetAccountAll misses the cash account");
         Eq("J1K", Get(Call("GetAccountsByWhereParameter", Login + "<WhereParameter>UNVANI='Ana Kasa'</WhereParameter>"), "Code"), "by where");
+        // A call that ends early gives its database connection back: 30 of them leave one or two open.
+        for (int i = 0; i < 30; i++) Call("GetAccountByCode", "<UserName>admin</UserName><UserPass>wrong</UserPass><Code>J1K</Code>");
+        int open = 0;
+        foreach (string line in File.ReadAllLines("/proc/net/tcp"))
+        {
+            string[] f = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (f[2].EndsWith(":37FA") && f[3] == "01") open++; // to port 14330, established
+        }
+        if (open > 3) throw new Exception(open + " connections to the database are open");
     }
 
     static void CreateAccount()

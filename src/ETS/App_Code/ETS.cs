@@ -32,6 +32,11 @@ public class ETSWebService : System.Web.Services.WebService
     {
         conn.Close();
     }
+    protected override void Dispose(bool disposing)
+    {
+        conn.Close();
+        base.Dispose(disposing);
+    }
     private int UserID;
     public bool UserControl(string UserName, string UserPass)
         //Kullanıcı adı ${şifre bilgilerine karşılık Kullanıcı ID sini global değişkene aktarır
