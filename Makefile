@@ -24,7 +24,7 @@ stop:
 
 test: build/EtsTests.exe
 	rm -f $(RUN)/test.db
-	$(MAKE) start DB=$(RUN)/test.db DATA=tests/data.sql
+	LC_ALL=tr_TR.UTF-8 $(MAKE) start DB=$(RUN)/test.db DATA=tests/data.sql
 	mono build/EtsTests.exe; status=$$?; $(MAKE) stop; exit $$status
 
 .PHONY: start stop test

@@ -199,7 +199,10 @@ class EtsTests
     {
         string id = Get(Call("saveItem", Item(0, "J4", "Kola", "ICK", "YIY", "Mamul", "TL")), "ItemId");
         if (!All(Call("GetItemProduct", Login), "ID").Contains(id)) throw new Exception("new item is not a product");
+        // make test runs the service under a Turkish culture: 12.5 is still written as a number.
+        Eq("12.5", Sql("SELECT SFIYAT1 FROM STOK WHERE STOKID=" + id), "new price");
         Eq(id, Get(Call("saveItem", Item(int.Parse(id), "J4", "Kola Zero", "ICK", "YIY", "Mamul", "TL")), "ItemId"), "update keeps the id");
+        Eq("12.5", Sql("SELECT SFIYAT1 FROM STOK WHERE STOKID=" + id), "updated price");
         XmlDocument d = Call("GetItemByCode", Login + "<Code>J4</Code>");
         Eq("Kola Zero", Get(d, "Name"), "updated name");
         Eq(1, All(d, "Item").Count, "items with the code");

@@ -492,12 +492,12 @@ public class ETSWebService : System.Web.Services.WebService
         StokId = Itm.ID;
         if (sqlLookupInteger("SELECT COUNT(*) FROM STOK WHERE STOKID=0" + StokId.ToString(), conn)>0)
         {
-            sql = "UPDATE STOK SET KODU='"+ SqlText(Itm.Code) + "', ADI='"+ SqlText(Itm.Name) + "', TURU='"+Itm.Type+ "',GRUP='" + SqlText(Itm.ItemGroupCode) + "',GGRUP='" + SqlText(Itm.RevenueGroupCode) + "',SFIYAT1='" + Itm.Price + "',SDOVIZ='" + SqlText(Itm.CurrencyCode) + "',POSTURU='" + SqlText(Itm.POSType.ToString()) + "',STOKGRUPID=(SELECT TOP 1 SG.STOKGRUPID FROM STOKGRUP SG WHERE SG.KODU='" + SqlText(Itm.ItemGroupCode) + "') WHERE STOKID=0" + StokId.ToString() + " ";
+            sql = "UPDATE STOK SET KODU='"+ SqlText(Itm.Code) + "', ADI='"+ SqlText(Itm.Name) + "', TURU='"+Itm.Type+ "',GRUP='" + SqlText(Itm.ItemGroupCode) + "',GGRUP='" + SqlText(Itm.RevenueGroupCode) + "',SFIYAT1='" + Itm.Price.ToString().Replace(",", ".") + "',SDOVIZ='" + SqlText(Itm.CurrencyCode) + "',POSTURU='" + SqlText(Itm.POSType.ToString()) + "',STOKGRUPID=(SELECT TOP 1 SG.STOKGRUPID FROM STOKGRUP SG WHERE SG.KODU='" + SqlText(Itm.ItemGroupCode) + "') WHERE STOKID=0" + StokId.ToString() + " ";
         }
         else
         {
             StokId = SayacOku("STOK");
-            sql = "INSERT INTO STOK (STOKID,KODU,ADI,TURU,GRUP,SFIYAT1,SDOVIZ,STOKGRUPID,GGRUP,POSTURU) VALUES("+ StokId.ToString() + ",'"+SqlText(Itm.Code)+"','"+SqlText(Itm.Name)+"','"+Itm.Type+"','"+SqlText(Itm.ItemGroupCode)+"','"+Itm.Price+"','"+SqlText(Itm.CurrencyCode)+"',  (SELECT TOP 1 SG.STOKGRUPID FROM STOKGRUP SG WHERE SG.KODU='"+ SqlText(Itm.ItemGroupCode)+"'), '" + SqlText(Itm.RevenueGroupCode) + "','" + SqlText(Itm.POSType.ToString()) + "' )";
+            sql = "INSERT INTO STOK (STOKID,KODU,ADI,TURU,GRUP,SFIYAT1,SDOVIZ,STOKGRUPID,GGRUP,POSTURU) VALUES("+ StokId.ToString() + ",'"+SqlText(Itm.Code)+"','"+SqlText(Itm.Name)+"','"+Itm.Type+"','"+SqlText(Itm.ItemGroupCode)+"','"+Itm.Price.ToString().Replace(",",".")+"','"+SqlText(Itm.CurrencyCode)+"',  (SELECT TOP 1 SG.STOKGRUPID FROM STOKGRUP SG WHERE SG.KODU='"+ SqlText(Itm.ItemGroupCode)+"'), '" + SqlText(Itm.RevenueGroupCode) + "','" + SqlText(Itm.POSType.ToString()) + "' )";
         }
 
         SqlCommand cmd = new SqlCommand(sql, conn);
