@@ -307,6 +307,10 @@ class EtsTests
         Eq("R900", Get(Call("GetRezListByFatId", Login + "<FatId>500</FatId>"), "REZNO"), "reservations");
         Eq("true", Get(Call("SetInvoice", Login + "<FatId>500</FatId><FieldName>EFATURA_ENTREFNO</FieldName><FieldValue>REF-1</FieldValue>"),
                        "SetInvoiceResult"), "SetInvoice");
+        Eq("false", Get(Call("SetInvoice", "<UserName>admin</UserName><UserPass>wrong</UserPass><FatId>500</FatId><FieldName>EFATURA_ENTREFNO</FieldName>" +
+                             "<FieldValue>REF-2</FieldValue>"), "SetInvoiceResult"), "SetInvoice with a wrong password");
+        Eq("false", Get(Call("SetInvoice", Login + "<FatId>500</FatId><FieldName>ENTREFNO</FieldName><FieldValue>REF-3</FieldValue>"),
+                        "SetInvoiceResult"), "SetInvoice of an unknown field");
         Eq("REF-1", Get(Call("GetListInvoiceWhereParameter", Login + "<WhereParameter>F.FATID=500</WhereParameter>"), "OID"), "marked");
         Eq("0", Err(Call("CancelInvoice", Login + "<Fatid>500</Fatid>")), "CancelInvoice");
         Eq("99", Err(Call("GetListInvoiceWhereParameter", Login + "<WhereParameter>F.FATID=500</WhereParameter>")), "cancelled");

@@ -1769,17 +1769,20 @@ public class ETSWebService : System.Web.Services.WebService
     public bool SetInvoice(string UserName, string UserPass, int FatId,string FieldName,string FieldValue)
     {
         SqlCommand cmd;
-        
+        if (!UserControl(UserName, UserPass))
+        {
+            return false;
+        }
         try
         {
-            cmd = new SqlCommand("UPDATE OTEL_FATURA SET " + FieldName + "='" + SqlText(FieldValue) + "' WHERE FATID=" + FatId, conn);
+            cmd = new SqlCommand("UPDATE OTEL_FATURA SET [" + FieldName.Replace("]", "]]") + "]='" + SqlText(FieldValue) + "' WHERE FATID=" + FatId, conn);
             cmd.ExecuteNonQuery();
             conn.Close();
         }
         catch
         {
             conn.Close();
-            return true;
+            return false;
         }
             return true;
     }
