@@ -39,7 +39,7 @@ public class ETSWebService : System.Web.Services.WebService
     }
     private int UserID;
     public bool UserControl(string UserName, string UserPass)
-        //Kullanıcı adı ${şifre bilgilerine karşılık Kullanıcı ID sini global değişkene aktarır
+        //Kullanıcı adı ve şifre bilgilerine karşılık Kullanıcı ID sini global değişkene aktarır
     {
         if (UserName == "")
         {
@@ -76,10 +76,10 @@ public class ETSWebService : System.Web.Services.WebService
     }
     public int GetUserid(string UserName)
     {
-        int GetUserid = 0;
+        int ID = 0;
         if (UserName == "")
         {
-            GetUserid = 0;
+            ID = 0;
         }
         SqlCommand cmd = new SqlCommand("SELECT USERID FROM [USER] WHERE KODU=@KODU", conn);
         cmd.Parameters.AddWithValue("@KODU", UserName ?? "");
@@ -87,11 +87,11 @@ public class ETSWebService : System.Web.Services.WebService
         bool bExist = Rd.Read();
         if (bExist)
         {
-            GetUserid = int.Parse(Rd["USERID"].ToString());
+            ID = int.Parse(Rd["USERID"].ToString());
 
         }
         Rd.Close();
-        return GetUserid;
+        return ID;
     }
 
     public bool AccountControl(int CariID)
@@ -161,9 +161,7 @@ public class ETSWebService : System.Web.Services.WebService
     {
         if (sqlDateTimeString == "")
         { return new DateTime(); }
-        DateTime sqlDateValue = new DateTime();
-        sqlDateValue = DateTime.Parse(sqlDateTimeString);
-        return sqlDateValue;
+        return DateTime.Parse(sqlDateTimeString);
     }
 
     private static string SqlText(string Value)
@@ -488,8 +486,7 @@ public class ETSWebService : System.Web.Services.WebService
         }
 
         string sql = "";
-        int StokId = 0;
-        StokId = Itm.ID;
+        int StokId = Itm.ID;
         if (sqlLookupInteger("SELECT COUNT(*) FROM STOK WHERE STOKID=0" + StokId.ToString(), conn)>0)
         {
             sql = "UPDATE STOK SET KODU='"+ SqlText(Itm.Code) + "', ADI='"+ SqlText(Itm.Name) + "', TURU='"+Itm.Type+ "',GRUP='" + SqlText(Itm.ItemGroupCode) + "',GGRUP='" + SqlText(Itm.RevenueGroupCode) + "',SFIYAT1='" + Itm.Price.ToString().Replace(",", ".") + "',SDOVIZ='" + SqlText(Itm.CurrencyCode) + "',POSTURU='" + SqlText(Itm.POSType.ToString()) + "',STOKGRUPID=(SELECT TOP 1 SG.STOKGRUPID FROM STOKGRUP SG WHERE SG.KODU='" + SqlText(Itm.ItemGroupCode) + "') WHERE STOKID=0" + StokId.ToString() + " ";
@@ -520,8 +517,7 @@ public class ETSWebService : System.Web.Services.WebService
             return gRes;
         }
         string sql = "";
-        int GrupId = 0;
-        GrupId = ItemGrp.ID;
+        int GrupId = ItemGrp.ID;
         if (GrupId>0)
         {
             if (sqlLookupInteger("SELECT COUNT(*) FROM STOKGRUP WHERE STOKGRUPID<>" + GrupId.ToString() + " AND KODU='"+SqlText(ItemGrp.Code)+"'", conn)>0)
@@ -1376,8 +1372,7 @@ public class ETSWebService : System.Web.Services.WebService
             Fol.Counter = int.Parse(Rd["COUNTER"].ToString());
             Fol.FolyoNo= int.Parse(Rd["KNO"].ToString());
             string trh = Rd["TARIH"].ToString();
-            DateTime dtTarih = new DateTime();
-            dtTarih = sqlDateTimeParse(trh);
+            DateTime dtTarih = sqlDateTimeParse(trh);
             Fol.Tarih.wsD = dtTarih.Day;
             Fol.Tarih.wsM = dtTarih.Month;
             Fol.Tarih.wsY = dtTarih.Year;
@@ -1440,8 +1435,7 @@ public class ETSWebService : System.Web.Services.WebService
             Fol.Counter = int.Parse(Rd["COUNTER"].ToString());                                                
             Fol.FolyoNo= int.Parse(Rd["FOLYONO"].ToString());                                              
             string trh = Rd["TARIH"].ToString();                                                             
-            DateTime dtTarih = new DateTime();                                                               
-            dtTarih = sqlDateTimeParse(trh);                                                                 
+            DateTime dtTarih = sqlDateTimeParse(trh);                                                                 
             Fol.Tarih.wsD = dtTarih.Day;                                                                     
             Fol.Tarih.wsM = dtTarih.Month;                                                                   
             Fol.Tarih.wsY = dtTarih.Year;                                                                    
@@ -1560,14 +1554,12 @@ public class ETSWebService : System.Web.Services.WebService
             }
             BM.TurAdi = RdHdr["TURADI"].ToString();
             string trh = RdHdr["TARIH"].ToString();
-            DateTime dtTarih = new DateTime();
-            dtTarih = sqlDateTimeParse(trh);
+            DateTime dtTarih = sqlDateTimeParse(trh);
             BM.Tarih.wsD = dtTarih.Day;
             BM.Tarih.wsM = dtTarih.Month;
             BM.Tarih.wsY = dtTarih.Year;
             string vade = RdHdr["VADE"].ToString();
-            DateTime dtVade = new DateTime();
-            dtVade = sqlDateTimeParse(vade);
+            DateTime dtVade = sqlDateTimeParse(vade);
             BM.Vade.wsD = dtVade.Day;
             BM.Vade.wsM = dtVade.Month;
             BM.Vade.wsY = dtVade.Year;
@@ -1717,22 +1709,19 @@ public class ETSWebService : System.Web.Services.WebService
             }
             
             string vade = RdDtl["VADE"].ToString();
-            DateTime dtVade = new DateTime();
-            dtVade = sqlDateTimeParse(vade);
+            DateTime dtVade = sqlDateTimeParse(vade);
             BD.Vade.wsD = dtVade.Day;
             BD.Vade.wsM = dtVade.Month;
             BD.Vade.wsY = dtVade.Year;
 
             string gelis = RdDtl["GELIS"].ToString();
-            DateTime dtGelis = new DateTime();
-            dtGelis = sqlDateTimeParse(gelis);
+            DateTime dtGelis = sqlDateTimeParse(gelis);
             BD.Gelis.wsD = dtGelis.Day;
             BD.Gelis.wsM = dtGelis.Month;
             BD.Gelis.wsY = dtGelis.Year;
 
             string ayrilis = RdDtl["AYRILIS"].ToString();
-            DateTime dtAyrilis = new DateTime();
-            dtAyrilis = sqlDateTimeParse(ayrilis);
+            DateTime dtAyrilis = sqlDateTimeParse(ayrilis);
             BD.Ayrilis.wsD = dtAyrilis.Day;
             BD.Ayrilis.wsM = dtAyrilis.Month;
             BD.Ayrilis.wsY = dtAyrilis.Year;
