@@ -1119,7 +1119,7 @@ public class ETSWebService : System.Web.Services.WebService
             }
             else
             {
-                cmdInsI.Parameters.AddWithValue("@VADE", System.Data.SqlDbType.DateTime).Value = DBNull.Value;
+                cmdInsI.Parameters.Add("@VADE", System.Data.SqlDbType.DateTime).Value = DBNull.Value;
             }
             cmdInsI.Parameters.Add("@SATIRIND", System.Data.SqlDbType.Float).Value = SaveInvoiceRQ.BillDetail[i].SatirInd;
 
