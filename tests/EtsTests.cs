@@ -1,5 +1,5 @@
 // Tests of ETSWebService through SOAP, as its users call it, on the service that `make test` starts
-// with tests/data.sql. One test a job of ../shared/jobs.md, then the error paths the jobs rest on.
+// with tests/data.sql. One test for each job the service does, then the error paths the jobs rest on.
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -18,22 +18,22 @@ class EtsTests
 
     static void Main()
     {
-        Run("J1 find accounts", FindAccounts);
-        Run("J2 create account", CreateAccount);
-        Run("J3 find items", FindItems);
-        Run("J4 save item", SaveItem);
-        Run("J5 save item group", SaveItemGroup);
-        Run("J6 department item prices", DepartmentPrices);
-        Run("J7 branches, invoice groups, depots", BranchesGroupsDepots);
-        Run("J8 revenue groups and departments", RevenueGroupsAndDepartments);
-        Run("J9 check detail report", CheckDetailReport);
-        Run("J10 agency risk report", AgencyRiskReport);
-        Run("J11 account transactions", AccountTransactions);
-        Run("J12 invoices", Invoices);
-        Run("J13 hotel invoices", HotelInvoices);
-        Run("J14 folio lists", FolioLists);
-        Run("J15 exchange list", ExchangeList);
-        Run("J16 accounting invoices", AccountingInvoices);
+        Run("find accounts", FindAccounts);
+        Run("create account", CreateAccount);
+        Run("find items", FindItems);
+        Run("save item", SaveItem);
+        Run("save item group", SaveItemGroup);
+        Run("department item prices", DepartmentPrices);
+        Run("branches, invoice groups, depots", BranchesGroupsDepots);
+        Run("revenue groups and departments", RevenueGroupsAndDepartments);
+        Run("check detail report", CheckDetailReport);
+        Run("agency risk report", AgencyRiskReport);
+        Run("account transactions", AccountTransactions);
+        Run("invoices", Invoices);
+        Run("hotel invoices", HotelInvoices);
+        Run("folio lists", FolioLists);
+        Run("exchange list", ExchangeList);
+        Run("accounting invoices", AccountingInvoices);
         Run("errors: login and empty lists", LoginAndEmptyListErrors);
         Run("errors: accounts, items, item groups", CardErrors);
         Run("errors: transactions", TransactionErrors);
